@@ -1,0 +1,65 @@
+using System;
+using System.Collections.Generic;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Collections.Specialized;
+using Telerik.Web.UI;
+using Microsoft.SharePoint.WebControls;
+namespace Telerik.Sharepoint
+{
+    /// <summary>
+    /// Edit template for a choice field; the drop-down items come from the field's choices and are
+    /// filled before binding, so SelectedValue can find a match.
+    /// </summary>
+    class ComboEditItemTemplate : IBindableTemplate
+    {
+        RadComboBox _combo;
+        FieldData _spField;
+        public ComboEditItemTemplate(FieldData spField)
+        {
+            _spField = spField;
+        }
+        public void InstantiateIn(Control container)
+        {
+            _combo = new RadComboBox();
+            _combo.ID="rcbControl";
+            _combo.DataBinding+=_combo_DataBinding;
+            // Non-choice fields get an empty drop-down, so any value set at binding has no item to
+            // select.
+            if (_spField.FieldType == FieldType.Choice)
+            {
+                var fieldAsChoice = (FieldDataChoice)_spField;
+                foreach (var _choice in fieldAsChoice.Choices)
+                {
+                    _combo.Items.Add(new RadComboBoxItem(_choice, _choice));
+                }
+            }
+            container.Controls.Add(_combo);
+        }
+        protected void _combo_DataBinding(object sender, EventArgs e)
+        {
+            var combo = (sender as RadComboBox);
+            var item = (GridEditFormItem)combo.NamingContainer;
+            var dataItem = (item.DataItem as SPDataSourceViewResultItem);
+            if (dataItem != null)
+            {
+                var spValue = _spField.GetFieldValue(dataItem);
+                if (spValue != null)
+                {
+
+                    _combo.SelectedValue = spValue.ToString();
+                }
+            }
+        }
+        /// <summary>
+        /// Reads from the combo created in InstantiateIn, so this instance must not be shared
+        /// across several containers at once.
+        /// </summary>
+        public IOrderedDictionary ExtractValues(Control container)
+        {
+            OrderedDictionary values = new OrderedDictionary();
+            values[_spField.InternalName] = (object)_combo.SelectedValue;
+            return values;
+        }
+    }
+}

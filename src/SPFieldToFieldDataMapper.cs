@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.WebControls;
+namespace Telerik.Sharepoint
+{
+    /// <summary>
+    /// Maps SharePoint fields onto FieldData and its subclasses.
+    /// </summary>
+    class SPFieldToFieldDataMapper
+    {
+        static Dictionary<string, FieldType> _fieldTypeMap;
+        public SPFieldToFieldDataMapper()
+        {
+            // The map is static but rebuilt by every constructor; keys are the enum member names.
+            _fieldTypeMap = Enum.GetValues(typeof(FieldType)).Cast<FieldType>().ToDictionary(ft => ft.ToString());
+        }
+
+        private FieldType LookUpFieldType(string key)
+        {
+           if(_fieldTypeMap.ContainsKey(key)){
+               return _fieldTypeMap[key];
+           }
+           // Unknown type names fall back to Invalid instead of throwing.
+           return FieldType.Invalid;
+        }
+
+        /// <summary>
+        /// Subclass checks come before the plain FieldData fallback; a user field also carries the
+        /// original field for later value parsing.
+        /// </summary>
+        private FieldData MakeFieldDataFromSPField(SPField field)
+        {
+            FieldData fieldType;
+            if (field is SPFieldChoice)
+            {
+                fieldType = new FieldDataChoice();
+            }
+            else if (field is SPFieldUser)
+            {
+                fieldType = new FieldDataUser(field);
+            }
+            else if (field is SPFieldCalculated)
+            {
+                fieldType = new FieldDataCalculated();
+            }
+            else
+            {
+                fieldType = new FieldData();
+            }
+            return fieldType;
+        }
+        /// <summary>
+        /// True when a computed field refers to the title link or edit menu references.
+        /// </summary>
+        protected bool ContainsLinkReferences(SPField field)
+        {
+            int count = 0;
+            if (field is SPFieldComputed && field.FieldReferences != null)
+            {
+                count = field.FieldReferences.Where(r => r == "LinkTitleNoMenu" || r == "_EditMenuTableStart" || r == "_EditMenuTableEnd").Count();
+            }
+            return count > 0;
+        }
+    }
+}
