@@ -27,6 +27,34 @@ namespace Telerik.Sharepoint
         }
 
         /// <summary>
+        /// Builds the FieldData that the grid reads for one list field. A calculated field takes
+        /// the .NET type of its formula's result type.
+        /// </summary>
+        public FieldData MapSPFieldToSPFieldData(SPField field)
+        {
+            FieldData fieldData = MakeFieldDataFromSPField(field);
+            fieldData.InternalName = field.InternalName;
+            fieldData.Title = field.Title;
+            fieldData.References = field.FieldReferences;
+            fieldData.FieldType = LookUpFieldType(field.TypeAsString);
+            fieldData.DataType = SPListHelperMethods.MapSPFieldTypeToDotNetType(
+                field is SPFieldCalculated ? new SPFieldCalculatedValue(field).GetFieldResultType() : field.Type);
+            fieldData.ReadOnly = field.ReadOnlyField;
+            fieldData.Filterable = field.Filterable;
+            fieldData.Sortable = field.Sortable;
+            fieldData.Hidden = field.Hidden;
+            fieldData.Display = SPListHelperMethods.ShouldDisplayField(field);
+            if (fieldData is FieldDataChoice)
+            {
+                foreach (string choice in ((SPFieldChoice)field).Choices)
+                {
+                    ((FieldDataChoice)fieldData).Choices.Add(choice);
+                }
+            }
+            return fieldData;
+        }
+
+        /// <summary>
         /// Subclass checks come before the plain FieldData fallback; a user field also carries the
         /// original field for later value parsing.
         /// </summary>

@@ -8,15 +8,10 @@ using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Runtime.InteropServices;
-using Microsoft.SharePoint.Utilities;
 using Microsoft.SharePoint.WebPartPages;
 using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.Security;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Navigation;
 using Telerik.Web.UI;
-using Telerik.Web.UI.Calendar;
 namespace Telerik.Sharepoint
 {
     /// <summary>

@@ -245,6 +245,16 @@ namespace Telerik.Sharepoint
             return groupByExpressions;
         }
         
+        public GridSortExpressionCollection ExtractSortExpressions(XmlDocument viewSchema)
+        {
+            GridSortExpressionCollection sortExpressions = new GridSortExpressionCollection();
+            foreach (XmlNode orderByNode in viewSchema.SelectNodes("//OrderBy/FieldRef"))
+            {
+                sortExpressions.Add(BuildSortExpression(orderByNode.Attributes["Ascending"], orderByNode.Attributes["Name"].Value));
+            }
+            return sortExpressions;
+        }
+
         private GridSortExpression BuildSortExpression(XmlAttribute sortOrder, string fieldName)
         {
             // Same rule as grouping: any Ascending attribute means descending.
