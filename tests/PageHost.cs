@@ -10,6 +10,8 @@ using System.Web.Compilation;
 using System.Web.Hosting;
 using System.Web.UI;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Telerik.Sharepoint.Tests
 {
     /// <summary>
@@ -124,7 +126,7 @@ namespace Telerik.Sharepoint.Tests
                 string type = a.ContainsKey("type") ? a["type"] : "text";
                 if (a.ContainsKey("name") && !a.ContainsKey("disabled") && (type == "hidden" || type == "text" || (type == "checkbox" && a.ContainsKey("checked"))))
                 {
-                    fields[a["name"]] = a.ContainsKey("value") ? a["value"] : "on";
+                    fields[a["name"]] = a.ContainsKey("value") ? a["value"] : type == "checkbox" ? "on" : "";
                 }
             }
             foreach (Match select in Regex.Matches(Html, "<select ([^>]*)>(.*?)</select>", RegexOptions.Singleline))

@@ -1,0 +1,88 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Telerik.Sharepoint.Tests
+{
+    /// <summary>Update, add and delete list items inside the grid, by postbacks as a user clicks.</summary>
+    public class EditingTests
+    {
+        private static Browser Open(PageHost host, string listID = PageHost.TasksID) =>
+            new Browser(host, "Default.aspx", "ListID=" + listID + "&UseInternalEditing=true");
+
+        private static string TextBoxHolding(Browser browser, string value) =>
+            Regex.Match(browser.Html, "<input type=\"text\" value=\"" + value + "\" name=\"([^\"]*)\"").Groups[1].Value;
+
+        [Fact]
+        public void UpdateWritesTheEditedValuesIntoTheItem()
+        {
+            PageHost host = PageHost.Start();
+            Browser browser = Open(host).ClickImage("Item1$EditCommandColumnButton");
+            Assert.Contains("<option value=\"In Progress\" selected", browser.Html);
+            Assert.DoesNotContain(browser.Rows("_EditForm").Single()[0], char.IsDigit); // ID, Attachments and Cost have no editor
+            browser.Submit(f =>
+            {
+                f[TextBoxHolding(browser, "Order parts")] = "Order more parts";
+                f[browser.Name("$rcbControl")] = "Closed";
+                f[browser.Name("$EditEstimate")] = "6.5";
+                f[browser.Name("$EditDone")] = "on";
+                f[browser.Name("$UpdateButton")] = "Update";
+            });
+            string[] expected = { "", "", "2", "Order more parts", "Closed", "20/12/2026", "6.5", "", "John Roe", "150", "", "" };
+            Assert.Equal(expected, browser.Rows()[1]);
+            Assert.Contains("checked", Regex.Match(browser.Html, "Item1_ctl01\"[^>]*>").Value);
+            Assert.Equal(expected, Open(host).Rows()[1]);
+        }
+
+        [Fact]
+        public void CancelLeavesTheItemAsItWas()
+        {
+            PageHost host = PageHost.Start();
+            Browser browser = Open(host).ClickImage("Item1$EditCommandColumnButton");
+            browser.Submit(f =>
+            {
+                f[TextBoxHolding(browser, "Order parts")] = "Changed";
+                f[browser.Name("$CancelButton")] = "Cancel";
+            });
+            Assert.Equal("Order parts", browser.Rows()[1][3]);
+            Assert.Empty(browser.Rows("_EditForm"));
+        }
+
+        [Fact]
+        public void InsertAddsAnItemWithTheNextID()
+        {
+            PageHost host = PageHost.Start();
+            Browser browser = Open(host).PostBack("$InitInsertButton");
+            browser.Submit(f =>
+            {
+                f[Regex.Match(browser.Html, "name=\"([^\"]*InsertForm\\$ctl\\d+)\"").Groups[1].Value] = "Ship it";
+                f[browser.Name("$EditEstimate")] = "2";
+                f[browser.Name("$PerformInsertButton")] = "Insert";
+            });
+            Assert.Equal(new[] { "", "", "9", "Ship it", "Open", "", "2", "", "", "", "", "" }, browser.Rows()[8]);
+        }
+
+        [Fact]
+        public void DeleteRemovesTheItem()
+        {
+            PageHost host = PageHost.Start();
+            Browser browser = Open(host);
+            Assert.Contains("confirm(&#39;Are you sure you want to delete the current item?&#39;)", browser.Html);
+            browser.ClickImage("Item2$DeleteCommandColumnButton");
+            Assert.Equal(new[] { "1", "2", "4", "5", "6", "7", "8" }, browser.Rows().Select(r => r[2]));
+        }
+
+        [Fact]
+        public void AListWithoutRightsOffersNoButtonsAndTakesNoCommand()
+        {
+            PageHost host = PageHost.Start();
+            Browser tasks = Open(host);
+            Browser contacts = Open(host, PageHost.ContactsID);
+            Assert.DoesNotContain("CommandColumnButton", contacts.Html);
+            Assert.DoesNotContain("InitInsertButton", contacts.Html);
+            // A delete posted to the grid of a list without the right deletes nothing.
+            contacts.Submit(f => f[tasks.Name("Item0$DeleteCommandColumnButton") + ".x"] = "1");
+            Assert.Equal(3, contacts.Rows().Count);
+        }
+    }
+}
