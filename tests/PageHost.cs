@@ -62,6 +62,7 @@ namespace Telerik.Sharepoint.Tests
         /// <summary>Runs the page for a GET and gives what inspect reads off the page object afterwards.</summary>
         public string Inspect(string page, string query, Func<Page, string> inspect)
         {
+            Request(page, query, null);
             HttpContext context = new HttpContext(new FormRequest(page, query, new StringWriter(), null));
             HttpContext.Current = context;
             Page handler = (Page)BuildManager.CreateInstanceFromVirtualPath("~/" + page, typeof(Page));
@@ -72,11 +73,17 @@ namespace Telerik.Sharepoint.Tests
         private class FormRequest : SimpleWorkerRequest
         {
             private readonly byte[] body;
+            private readonly string path;
 
             public FormRequest(string page, string query, TextWriter output, string body) : base(page, query, output)
             {
                 this.body = body == null ? null : Encoding.UTF8.GetBytes(body);
+                path = "/" + page;
             }
+
+            public override string GetUriPath() => path;
+            public override string GetFilePath() => path;
+            public override string GetPathInfo() => "";
 
             public override string GetHttpVerbName() => body == null ? "GET" : "POST";
             public override byte[] GetPreloadedEntityBody() => body;
