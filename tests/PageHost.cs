@@ -118,7 +118,7 @@ namespace Telerik.Sharepoint.Tests
 
         /// <summary>The rendered grid rows of the list items, each as its cells' text.</summary>
         public List<string[]> Rows(string idPart = "_Item") =>
-            Regex.Matches(Html, "<tr id=\"[^\"]*" + idPart + "\\d+\"[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
+            Regex.Matches(Html, "<tr id=\"[^\"]*" + idPart + "\\d*\"[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>()
                 .Select(m => Regex.Matches(m.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
                     .Select(c => WebUtility.HtmlDecode(Regex.Replace(c.Groups[1].Value, "<[^>]*>", "")).Trim()).ToArray())
                 .ToList();

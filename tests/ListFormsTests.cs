@@ -1,0 +1,21 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Telerik.Sharepoint.Tests
+{
+    public class ListFormsTests
+    {
+        [Fact]
+        public void ButtonsAndTitleLinksOpenTheListsOwnForms()
+        {
+            string query = "ListID=" + PageHost.TasksID;
+            string html = new Browser(PageHost.Start(), "Default.aspx", query).Html;
+            string source = "&amp;IsDlg=1&amp;Source=http://127.0.0.1/Default.aspx?" + query;
+            Assert.Contains("Item1_EditCommandColumnButton\" src=\"\" alt=\"Edit\" onclick=\"javascript:showEditInsertForm(event, &#39;/Lists/Tasks/EditForm.aspx?id=2" + source + "&#39;);\"", html);
+            Assert.Contains("onclick=\"javascript:showEditInsertForm(event, &#39;/Lists/Tasks/NewForm.aspx?RootFolder=/Lists/Tasks" + source + "&#39;);\" href=\"javascript:__doPostBack(&#39;GridWebPart$TelerikSPRadGrid1$CommandItem$InitInsertButton", html);
+            Assert.Contains("value=\"+\" onclick=\"javascript:showEditInsertForm(event, &#39;/Lists/Tasks/NewForm.aspx", html);
+            Assert.Contains("onclick=\"javascript:showDisplayForm(event,&#39;/Lists/Tasks/DispForm.aspx?id=2&#39;);\" href=\"#\"", html);
+            Assert.Single(Regex.Matches(html, "<script language=\"javascript\" src=\"/_wpresources/Telerik.Sharepoint/GridResources/HelperScripts.js\">"));
+        }
+    }
+}
