@@ -2,11 +2,8 @@
 // in-memory site loaded once per application from the XML file named by appSettings
 // "SharePointSiteFile". Only the members that the web part and the example call.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.Configuration;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Web;

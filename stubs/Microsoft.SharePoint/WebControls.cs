@@ -1,7 +1,6 @@
 // Stand-in for SharePoint's web controls (Microsoft.SharePoint.WebControls): the context web, a data
 // source over a list's items and a list view toolbar whose view chooser links to each visible view.
 // Only the members that the web part calls.
-using System;
 using System.Collections;
 using System.Linq;
 using System.Web;
