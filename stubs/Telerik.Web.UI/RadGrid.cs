@@ -158,10 +158,11 @@ namespace Telerik.Web.UI
                 table.Rows.Add(row);
             }
 
-            List<string> order = MasterTableView.GroupByExpressions.SelectMany(g => g.GroupByFields)
-                .Select(f => Order(f.FieldName, f.SortOrder))
-                .Concat(SortExpressions.Select(s => Order(s.FieldName, s.SortOrder)))
-                .Where(o => table.Columns.Contains(o.Substring(1, o.IndexOf(']') - 1))).ToList();
+            IEnumerable<string> order = MasterTableView.GroupByExpressions.SelectMany(g => g.GroupByFields)
+                .Select(f => new GridSortExpression { FieldName = f.FieldName, SortOrder = f.SortOrder })
+                .Concat(SortExpressions)
+                .Where(s => table.Columns.Contains(s.FieldName))
+                .Select(s => "[" + s.FieldName + "]" + (s.SortOrder == GridSortOrder.Descending ? " DESC" : " ASC"));
             List<DataRowView> rows = new DataView(table) { Sort = string.Join(", ", order) }.Cast<DataRowView>().ToList();
 
             if (MasterTableView.CommandItemDisplay == GridCommandItemDisplay.Top)
@@ -223,11 +224,6 @@ namespace Telerik.Web.UI
                     cell.Controls.Add(new LinkButton { ID = "Page" + number, Text = number, CommandName = "Page", CommandArgument = number, Enabled = page != CurrentPageIndex + 1 });
                 }
             }
-        }
-
-        private static string Order(string field, GridSortOrder order)
-        {
-            return "[" + field + "]" + (order == GridSortOrder.Descending ? " DESC" : " ASC");
         }
 
         private void AddItem(GridItem item, string id, object dataItem, DataRowView row)
@@ -306,12 +302,11 @@ namespace Telerik.Web.UI
                     form.Editors.Add(column, cell);
                 }
             }
-            TableCell buttons = form.AddCell(0);
+            TableCell buttons = new TableCell();
             buttons.Controls.Add(form.IsInsert
                 ? new Button { ID = "PerformInsertButton", Text = "Insert", CommandName = "PerformInsert" }
                 : new Button { ID = "UpdateButton", Text = "Update", CommandName = "Update" });
             buttons.Controls.Add(new Button { ID = "CancelButton", Text = "Cancel", CommandName = "Cancel", CausesValidation = false });
-            form.Cells.Remove(buttons);
             editors.Rows.Add(new TableRow { Cells = { new TableCell(), buttons } });
             Bind(form);
         }
