@@ -56,7 +56,14 @@ namespace Telerik.Sharepoint.Tests
         {
             PageHost host = PageHost.Start();
             string chooser = Regex.Match(new Browser(host, "Lists/Tasks/AllItems.aspx", "").Html, "RightRptControls.*?</div>", RegexOptions.Singleline).Value;
-            Assert.Equal(new[] { "All Tasks", "By Status", "Due Soon" }, Regex.Matches(chooser, ">([^<]+)</a>").Cast<Match>().Select(m => m.Groups[1].Value));
+            MatchCollection links = Regex.Matches(chooser, "href=\"/([^\"]+)\">([^<]+)</a>");
+            Assert.Equal(new[] { "All Tasks", "By Status", "Due Soon" }, links.Cast<Match>().Select(m => m.Groups[2].Value));
+            // Each link leads to that view's own page, where the grid shows that view with the chooser.
+            Browser byStatus = new Browser(host, links[1].Groups[1].Value, "");
+            Assert.Equal(new[] { "Status: Closed", "Status: In Progress", "Status: Open" }, byStatus.Rows("_Group").Select(r => r.Single()));
+            Browser dueSoon = new Browser(host, links[2].Groups[1].Value, "");
+            Assert.Equal(new[] { new[] { "", "8", "Hand over", "15/02/2027", "1", "" } }, dueSoon.Rows().Take(1));
+            Assert.All(new[] { byStatus, dueSoon }, b => Assert.Contains("RightRptControls", b.Html));
             string plain = new Browser(host, "Default.aspx", Tasks()).Html;
             Assert.Contains("toolBarTbl", plain);
             Assert.DoesNotContain("RightRptControls", plain);
