@@ -46,6 +46,8 @@ namespace Telerik.Sharepoint.Tests
             {
                 File.Copy(dll, Path.Combine(site, "bin", Path.GetFileName(dll)));
             }
+            // Each application domain would watch its files through inotify instances, of which a user has few.
+            Environment.SetEnvironmentVariable("MONO_MANAGED_WATCHER", "disabled");
             return (PageHost)ApplicationHost.CreateApplicationHost(typeof(PageHost), "/", site);
         }
 
