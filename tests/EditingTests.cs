@@ -82,7 +82,7 @@ namespace Telerik.Sharepoint.Tests
             Assert.DoesNotContain("InitInsertButton", contacts.Html);
             // A delete posted to the grid of a list without the right deletes nothing.
             contacts.Submit(f => f[tasks.Name("Item0$DeleteCommandColumnButton") + ".x"] = "1");
-            Assert.Equal(3, contacts.Rows().Count);
+            Assert.Equal(new[] { "Baker", "Carter" }, contacts.Rows().Select(r => r[0]));
         }
     }
 }

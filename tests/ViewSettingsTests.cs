@@ -24,6 +24,15 @@ namespace Telerik.Sharepoint.Tests
         }
 
         [Fact]
+        public void AViewOrderedByAFieldThatItDoesNotShowListsItsRowsInThatOrder()
+        {
+            // All Contacts orders by Title and shows it only through LinkTitle, two rows a page.
+            Browser browser = new Browser(PageHost.Start(), "Default.aspx", "ListID=" + PageHost.ContactsID);
+            Assert.Equal(new[] { "Baker", "Carter" }, browser.Rows().Select(r => r[0]));
+            Assert.Equal(new[] { "Miller" }, browser.PostBack("$Pager$Page2").Rows().Select(r => r[0]));
+        }
+
+        [Fact]
         public void ACollapsedGroupedViewShowsGroupHeadersOnly()
         {
             Browser browser = new Browser(PageHost.Start(), "Default.aspx", View("2"));

@@ -1,11 +1,14 @@
 // Stand-in for SharePoint's web controls (Microsoft.SharePoint.WebControls): the context web, a data
 // source over a list's items and a list view toolbar whose view chooser links to each visible view.
 // Only the members that the web part calls.
+using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
+using System.Xml.Linq;
 
 namespace Microsoft.SharePoint.WebControls
 {
@@ -32,7 +35,10 @@ namespace Microsoft.SharePoint.WebControls
         public SPListItem ResultItem { get; }
     }
 
-    /// <summary>Gives every item of List in the list's order; the CAML in SelectCommand is not evaluated.</summary>
+    /// <summary>
+    /// Gives every item of List in the order of the OrderBy field refs of the CAML query in SelectCommand,
+    /// else in the list's order. The query's Where is not evaluated.
+    /// </summary>
     public class SPDataSource : DataSourceControl
     {
         public SPList List { get; set; }
@@ -65,9 +71,21 @@ namespace Microsoft.SharePoint.WebControls
 
             protected override IEnumerable ExecuteSelect(DataSourceSelectArguments arguments)
             {
-                return owner.List == null
-                    ? new SPDataSourceViewResultItem[0]
-                    : owner.List.Items.All.Select(i => new SPDataSourceViewResultItem(i)).ToArray();
+                if (owner.List == null)
+                {
+                    return new SPDataSourceViewResultItem[0];
+                }
+                // CAML's rule: Ascending="FALSE" sorts descending, anything else ascending; an empty value comes first.
+                IOrderedEnumerable<SPListItem> items = owner.List.Items.All.OrderBy(i => 0);
+                XElement query = string.IsNullOrEmpty(owner.SelectCommand) ? new XElement("Query") : XElement.Parse(owner.SelectCommand);
+                foreach (XElement fieldRef in query.Elements("OrderBy").Elements("FieldRef"))
+                {
+                    string name = (string)fieldRef.Attribute("Name");
+                    items = "FALSE".Equals((string)fieldRef.Attribute("Ascending"), StringComparison.OrdinalIgnoreCase)
+                        ? items.ThenByDescending(i => i[name], Comparer<object>.Default)
+                        : items.ThenBy(i => i[name], Comparer<object>.Default);
+                }
+                return items.Select(i => new SPDataSourceViewResultItem(i)).ToArray();
             }
         }
     }
