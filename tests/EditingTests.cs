@@ -4,7 +4,10 @@ using Xunit;
 
 namespace Telerik.Sharepoint.Tests
 {
-    /// <summary>Update, add and delete list items inside the grid, by postbacks as a user clicks.</summary>
+    /// <summary>
+    /// Update, add and delete list items inside the grid, by postbacks as a user clicks, through the
+    /// default Tasks view, which does not show the ID column.
+    /// </summary>
     public class EditingTests
     {
         private static Browser Open(PageHost host, string listID = PageHost.TasksID) =>
@@ -19,7 +22,7 @@ namespace Telerik.Sharepoint.Tests
             PageHost host = PageHost.Start();
             Browser browser = Open(host).ClickImage("Item1$EditCommandColumnButton");
             Assert.Contains("<option value=\"In Progress\" selected", browser.Html);
-            Assert.DoesNotContain(browser.Rows("_EditForm").Single()[0], char.IsDigit); // ID, Attachments and Cost have no editor
+            Assert.DoesNotContain(browser.Rows("_EditForm").Single()[0], char.IsDigit); // Attachments and Cost have no editor
             browser.Submit(f =>
             {
                 f[TextBoxHolding(browser, "Order parts")] = "Order more parts";
@@ -28,7 +31,7 @@ namespace Telerik.Sharepoint.Tests
                 f[browser.Name("$EditDone")] = "on";
                 f[browser.Name("$UpdateButton")] = "Update";
             });
-            string[] expected = { "", "", "2", "Order more parts", "Closed", "20/12/2026", "6.5", "", "John Roe", "150", "", "" };
+            string[] expected = { "", "", "Order more parts", "Closed", "20/12/2026", "6.5", "", "John Roe", "150", "", "" };
             Assert.Equal(expected, browser.Rows()[1]);
             Assert.Contains("checked", Regex.Match(browser.Html, "Item1_ctl01\"[^>]*>").Value);
             Assert.Equal(expected, Open(host).Rows()[1]);
@@ -44,7 +47,7 @@ namespace Telerik.Sharepoint.Tests
                 f[TextBoxHolding(browser, "Order parts")] = "Changed";
                 f[browser.Name("$CancelButton")] = "Cancel";
             });
-            Assert.Equal("Order parts", browser.Rows()[1][3]);
+            Assert.Equal("Order parts", browser.Rows()[1][2]);
             Assert.Empty(browser.Rows("_EditForm"));
         }
 
@@ -59,7 +62,8 @@ namespace Telerik.Sharepoint.Tests
                 f[browser.Name("$EditEstimate")] = "2";
                 f[browser.Name("$PerformInsertButton")] = "Insert";
             });
-            Assert.Equal(new[] { "", "", "9", "Ship it", "Open", "", "2", "", "", "", "", "" }, browser.Rows()[8]);
+            Assert.Equal(new[] { "", "", "Ship it", "Open", "", "2", "", "", "", "", "" }, browser.Rows()[8]);
+            Assert.Contains("DispForm.aspx?id=9&#39;", browser.Html);
         }
 
         [Fact]
@@ -69,7 +73,7 @@ namespace Telerik.Sharepoint.Tests
             Browser browser = Open(host);
             Assert.Contains("confirm(&#39;Are you sure you want to delete the current item?&#39;)", browser.Html);
             browser.ClickImage("Item2$DeleteCommandColumnButton");
-            Assert.Equal(new[] { "1", "2", "4", "5", "6", "7", "8" }, browser.Rows().Select(r => r[2]));
+            Assert.Equal(new[] { "Write the plan", "Order parts", "Paint", "Check wiring", "Test run", "Clean up", "Hand over" }, browser.Rows().Select(r => r[2]));
         }
 
         [Fact]

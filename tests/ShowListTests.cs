@@ -11,8 +11,8 @@ namespace Telerik.Sharepoint.Tests
         {
             Browser browser = new Browser(PageHost.Start(), "Default.aspx", "ListID=" + PageHost.TasksID);
             Assert.Equal(8, browser.Rows().Count);
-            Assert.Equal(new[] { "", "", "1", "Write the plan", "Closed", "01/12/2026", "3", "", "Jane Doe", "300", "Agreed by all", "" }, browser.Rows()[0]);
-            Assert.Equal(new[] { "", "Attachments", "ID", "Title", "Status", "Due Date", "Estimate", "Done", "Assigned To", "Cost", "Notes", "" }, Headers(browser));
+            Assert.Equal(new[] { "", "", "Write the plan", "Closed", "01/12/2026", "3", "", "Jane Doe", "300", "Agreed by all", "" }, browser.Rows()[0]);
+            Assert.Equal(new[] { "", "Attachments", "Title", "Status", "Due Date", "Estimate", "Done", "Assigned To", "Cost", "Notes", "" }, Headers(browser));
             Assert.Contains("href=\"http://127.0.0.1:8080/_layouts/userdisp.aspx?id=7\"", browser.Html);
             Assert.Equal(2, Regex.Matches(browser.Html, "attach1.gif").Count);
         }
@@ -29,7 +29,7 @@ namespace Telerik.Sharepoint.Tests
             Assert.Equal(new[] { "", "ID", "Title", "Due Date", "Estimate", "" }, Headers(dueSoon));
             Browser listPage = new Browser(host, "Lists/Tasks/AllItems.aspx", "");
             Assert.Equal(8, listPage.Rows().Count);
-            Assert.Equal("Status", Headers(listPage)[4]);
+            Assert.Equal("Status", Headers(listPage)[3]);
             Browser noList = new Browser(host, "Default.aspx", "");
             Assert.Contains("RadGrid_Default", noList.Html);
             Assert.Empty(noList.Rows());

@@ -33,6 +33,9 @@ namespace Microsoft.SharePoint.WebControls
         }
 
         public SPListItem ResultItem { get; }
+
+        /// <summary>As SharePoint's result items do, the item's ID is there for data binding whatever the view shows.</summary>
+        public int ID => ResultItem.ID;
     }
 
     /// <summary>

@@ -50,10 +50,10 @@ namespace Telerik.Web.UI
 
         internal Dictionary<GridEditableColumn, TableCell> Editors { get; } = new Dictionary<GridEditableColumn, TableCell>();
 
-        /// <summary>The row's value for that key; null when the item has no row.</summary>
+        /// <summary>The key's value read from the row's data item by data binding; null when the item has none.</summary>
         public object GetDataKeyValue(string keyName)
         {
-            return DataItem == null ? null : OwnerTableView.OwnerGrid.GetValue(DataItem, keyName);
+            return DataItem == null ? null : DataBinder.Eval(DataItem, keyName);
         }
 
         /// <summary>Puts each editor's value under its data field.</summary>

@@ -81,11 +81,6 @@ namespace Telerik.Web.UI
             return null;
         }
 
-        internal object GetValue(object item, string fieldName)
-        {
-            return GetSPViewFieldValue(item, fieldName);
-        }
-
         private int EditIndex
         {
             get { return (int?)ViewState["EditIndex"] ?? -1; }
