@@ -201,7 +201,7 @@ namespace Telerik.Sharepoint
             {
                 // Selection is made by value, so it only works if the current list is among the
                 // visible lists added above.
-                ListNameCombo.SelectedValue = SPRadGridWebPart.ListID.ToString();
+                ListNameCombo.SelectedValue = SPRadGridWebPart.CurrentList.ID.ToString();
             }
         }
 

@@ -42,7 +42,8 @@ namespace Telerik.Sharepoint.Tests
                 }
             }
             Directory.CreateDirectory(Path.Combine(site, "bin"));
-            foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll"))
+            // The test platform's netstandard libraries stay out: App_Code's compilation would not take them.
+            foreach (string dll in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory, "*.dll").Where(d => !Path.GetFileName(d).StartsWith("System.")))
             {
                 File.Copy(dll, Path.Combine(site, "bin", Path.GetFileName(dll)));
             }
@@ -105,8 +106,8 @@ namespace Telerik.Sharepoint.Tests
     public class Browser
     {
         private readonly PageHost host;
-        private readonly string page;
-        private readonly string query;
+        private string page;
+        private string query;
 
         public Browser(PageHost host, string page, string query)
         {
@@ -140,11 +141,19 @@ namespace Telerik.Sharepoint.Tests
             }
             foreach (Match select in Regex.Matches(Html, "<select ([^>]*)>(.*?)</select>", RegexOptions.Singleline))
             {
-                Match option = Regex.Match(select.Groups[2].Value, "<option value=\"([^\"]*)\" selected");
-                fields[Attributes(select.Groups[1].Value)["name"]] = WebUtility.HtmlDecode(option.Groups[1].Value);
+                string option = Regex.Match(select.Groups[2].Value, "<option [^>]*selected[^>]*>").Value;
+                fields[Attributes(select.Groups[1].Value)["name"]] = WebUtility.HtmlDecode(Regex.Match(option, "value=\"([^\"]*)\"").Groups[1].Value);
             }
             change(fields);
             Html = host.Request(page, query, string.Join("&", fields.Select(f => HttpUtility.UrlEncode(f.Key) + "=" + HttpUtility.UrlEncode(f.Value))));
+            // A redirect is followed with a GET of its location, which later postbacks keep.
+            Match moved = Regex.Match(Html, "Object moved to <a href=\"/([^\"?]*)\\??([^\"]*)\"");
+            if (moved.Success)
+            {
+                page = moved.Groups[1].Value;
+                query = WebUtility.HtmlDecode(moved.Groups[2].Value);
+                Html = host.Request(page, query, null);
+            }
             return this;
         }
 

@@ -3,6 +3,8 @@
 // members that the web part and the example call.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.WebControls;
@@ -52,7 +54,48 @@ namespace Microsoft.SharePoint.WebPartPages
         }
     }
 
-    public class CustomPropertyToolPart : ToolPart { }
+    /// <summary>
+    /// The editor of the selected web part's custom properties: one editor per stored, browsable
+    /// property of its own classes, a check box for a bool and a drop-down list for an enum, each with
+    /// the property's name as its ID and its friendly name as its label. Apply writes them back.
+    /// </summary>
+    public class CustomPropertyToolPart : ToolPart
+    {
+        private WebPart WebPart => ParentToolPane.SelectedWebPart;
+
+        private IEnumerable<PropertyDescriptor> Properties => TypeDescriptor.GetProperties(WebPart).Cast<PropertyDescriptor>()
+            .Where(p => p.IsBrowsable && p.Attributes[typeof(WebPartStorageAttribute)] != null);
+
+        protected override void CreateChildControls()
+        {
+            foreach (PropertyDescriptor property in Properties)
+            {
+                object value = property.GetValue(WebPart);
+                WebControl editor = new CheckBox { ID = property.Name, Checked = true.Equals(value) };
+                if (property.PropertyType.IsEnum)
+                {
+                    DropDownList list = new DropDownList { ID = property.Name };
+                    list.Items.AddRange(Enum.GetNames(property.PropertyType).Select(n => new ListItem(n)).ToArray());
+                    list.SelectedValue = value.ToString();
+                    editor = list;
+                }
+                FriendlyNameAttribute name = (FriendlyNameAttribute)property.Attributes[typeof(FriendlyNameAttribute)];
+                Controls.Add(new Label { Text = name?.FriendlyName ?? property.Name, AssociatedControlID = property.Name });
+                Controls.Add(editor);
+                Controls.Add(new LiteralControl("<br />"));
+            }
+        }
+
+        public override void ApplyChanges()
+        {
+            foreach (PropertyDescriptor property in Properties)
+            {
+                Control editor = FindControl(property.Name);
+                DropDownList list = editor as DropDownList;
+                property.SetValue(WebPart, list == null ? ((CheckBox)editor).Checked : Enum.Parse(property.PropertyType, list.SelectedValue));
+            }
+        }
+    }
 
     public class WebPartToolPart : ToolPart
     {
