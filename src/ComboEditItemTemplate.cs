@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Collections.Specialized;
@@ -47,18 +48,17 @@ namespace Telerik.Sharepoint
                 if (spValue != null)
                 {
 
-                    _combo.SelectedValue = spValue.ToString();
+                    combo.SelectedValue = spValue.ToString();
                 }
             }
         }
         /// <summary>
-        /// Reads from the combo created in InstantiateIn, so this instance must not be shared
-        /// across several containers at once.
+        /// Reads from the combo that InstantiateIn put in the given container.
         /// </summary>
         public IOrderedDictionary ExtractValues(Control container)
         {
             OrderedDictionary values = new OrderedDictionary();
-            values[_spField.InternalName] = (object)_combo.SelectedValue;
+            values[_spField.InternalName] = (object)container.Controls.OfType<RadComboBox>().First().SelectedValue;
             return values;
         }
     }

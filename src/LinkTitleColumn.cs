@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.WebControls;
@@ -65,7 +67,7 @@ namespace Telerik.Sharepoint
                 if (value != null)
                 {
                     string title = value.ToString();
-                    hlControl.Text = title;
+                    hlControl.Text = HttpUtility.HtmlEncode(title);
                     hlControl.Target = "_self";
                     string id = (item.DataItem as SPDataSourceViewResultItem).ResultItem.ID.ToString();
                     string url = (item.OwnerTableView.OwnerGrid as SPRadGrid).GetFormUrlPrefix(UrlType.ComputedField);
@@ -116,8 +118,6 @@ namespace Telerik.Sharepoint
         /// <param name="container">The container.</param>
         public void InstantiateIn(Control container)
         {
-            // The TextBox is kept in a field so ExtractValues can read it. This means one template
-            // instance serves only the most recently instantiated container.
             _txtTitleLink = new TextBox();
             _txtTitleLink.DataBinding += new EventHandler(txtTitleLink_DataBinding);
             container.Controls.Add(_txtTitleLink);
@@ -138,7 +138,7 @@ namespace Telerik.Sharepoint
                 object value = _spField.GetFieldValue((item.DataItem as SPDataSourceViewResultItem));
                 if (value != null)
                 {
-                    _txtTitleLink.Text = value.ToString();
+                    ((TextBox)sender).Text = value.ToString();
                 }
             }
         }
@@ -153,7 +153,7 @@ namespace Telerik.Sharepoint
             System.Collections.Specialized.OrderedDictionary column = new System.Collections.Specialized.OrderedDictionary();
             // The key is the field's internal name, which is the name OnGridItemCommand writes
             // back through the item indexer.
-            column[_spField.InternalName] = _txtTitleLink.Text;
+            column[_spField.InternalName] = container.Controls.OfType<TextBox>().First().Text;
             return column;
         }
     }

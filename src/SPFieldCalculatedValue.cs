@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using Microsoft.SharePoint;
 using System.Xml.Linq;
@@ -41,7 +42,8 @@ namespace Telerik.Sharepoint
             if (value != null)
             {
                 var dataType = SPListHelperMethods.MapSPFieldTypeToDotNetType(GetFieldResultType());
-                result = Convert.ChangeType(result, dataType);
+                // Yes/no results are stored as 1 or 0, numbers and dates in the invariant culture.
+                result = dataType == typeof(bool) && (value == "1" || value == "0") ? (object)(value == "1") : Convert.ChangeType(result, dataType, CultureInfo.InvariantCulture);
             }
             return result;
         }

@@ -182,7 +182,7 @@ namespace Telerik.Sharepoint
         {
             bool display = true;
             // Hidden fields are never shown. A computed field is shown only when it links to the
-            // item and its first referenced field can be resolved.
+            // item and its first referenced field can be resolved and is not hidden.
             if (field == null || field.Hidden)
             {
             	display = false;
@@ -217,7 +217,7 @@ namespace Telerik.Sharepoint
             {
                 //Try to get the reference field:
                 SPField referenceField = field.ParentList.Fields.GetFieldByInternalName(field.FieldReferences[0]);
-                if (referenceField == null || field.Hidden)
+                if (referenceField == null || referenceField.Hidden)
                 {
                     return false;
                 }

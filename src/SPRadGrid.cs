@@ -341,7 +341,7 @@ namespace Telerik.Sharepoint
         /// </summary>
         private string GetDialogueUrlSuffix(string url)
         {
-            string source = "Source=" + Context.Request.Url.AbsoluteUri;
+            string source = "Source=" + HttpUtility.UrlEncode(Context.Request.Url.AbsoluteUri);
             if (url != "")
             {
                 return "&IsDlg=1&" + source;
@@ -390,9 +390,11 @@ namespace Telerik.Sharepoint
         /// </summary>
         protected void OnDataSourceChanged()
         {
-            // Columns must be cleared before rebuilding, otherwise the columns of the previous
-            // view would stay in the grid.
+            // Columns, groups and sorts must be cleared before rebuilding, otherwise those of the
+            // previous view would stay in the grid.
             Columns.Clear();
+            MasterTableView.GroupByExpressions.Clear();
+            MasterTableView.SortExpressions.Clear();
             RecreateGridStructure(CurrentView);
         }
 

@@ -295,8 +295,8 @@ namespace Telerik.Sharepoint
 
                 // The view change is checked independently of the list change, so picking only a
                 // new view still updates ViewID.
-                Guid selectedViewID = new Guid(ListViewCombo.SelectedValue);
-                if (selectedViewID != Guid.Empty && SPRadGridWebPart.CurrentView.ID != selectedViewID)
+                Guid selectedViewID = ListViewCombo.SelectedIndex > -1 ? new Guid(ListViewCombo.SelectedValue) : Guid.Empty;
+                if (selectedViewID != Guid.Empty && (SPRadGridWebPart.CurrentView == null || SPRadGridWebPart.CurrentView.ID != selectedViewID))
                 {
                     SPRadGridWebPart.ViewID = selectedViewID;
                 }

@@ -213,7 +213,7 @@ namespace Telerik.Sharepoint
                 XmlNode groupByNode = nodeList[i];
 
                 string fieldName = groupByNode.Attributes["Name"].Value;
-                SPField spField = _view.ParentList.Fields.GetFieldByInternalName(fieldName);
+                SPField spField = _view.ParentList.Fields.ContainsField(fieldName) ? _view.ParentList.Fields.GetFieldByInternalName(fieldName) : null;
                 // A group is kept only if the field still exists in the list, is shown in the
                 // view, and is displayable; other group fields are dropped silently.
                 if (_view.ParentList.Fields.ContainsField(fieldName) &&
@@ -221,9 +221,8 @@ namespace Telerik.Sharepoint
                     SPListHelperMethods.ShouldDisplayField(spField))
                 {
 
-                    // The presence of an Ascending attribute at all means descending, whatever its
-                    // value; without it the order is ascending.
-                    GridSortOrder sortOrder = groupByNode.Attributes["Ascending"] == null ? GridSortOrder.Ascending : GridSortOrder.Descending;
+                    // Ascending="FALSE" means descending; without it, or with TRUE, the order is ascending.
+                    GridSortOrder sortOrder = string.Equals(groupByNode.Attributes["Ascending"]?.Value, "FALSE", StringComparison.OrdinalIgnoreCase) ? GridSortOrder.Descending : GridSortOrder.Ascending;
 
                     GridGroupByExpression groupByExpression = new GridGroupByExpression();
                     GridGroupByField selectField = new GridGroupByField();
@@ -257,8 +256,8 @@ namespace Telerik.Sharepoint
 
         private GridSortExpression BuildSortExpression(XmlAttribute sortOrder, string fieldName)
         {
-            // Same rule as grouping: any Ascending attribute means descending.
-            GridSortOrder actualSortOrder = sortOrder == null ? GridSortOrder.Ascending : GridSortOrder.Descending;
+            // Same rule as grouping: only Ascending="FALSE" means descending.
+            GridSortOrder actualSortOrder = string.Equals(sortOrder?.Value, "FALSE", StringComparison.OrdinalIgnoreCase) ? GridSortOrder.Descending : GridSortOrder.Ascending;
 
             return new GridSortExpression() { FieldName = fieldName, SortOrder = actualSortOrder };
         }

@@ -227,11 +227,17 @@ namespace Telerik.Sharepoint
                     // current request.
                     if (ViewID != Guid.Empty)
                     {
-                        // The stored ListID is tried first. The page URL is used as a fallback
-                        // when the list is not set or comes back null.
-                        currentView = CurrentList.Views[ViewID];
+                        // The stored ViewID is tried first. The helper is used as a fallback when
+                        // the view is not in the list (deleted, or of another list): the
+                        // collection's indexer throws or comes back null.
+                        try
+                        {
+                            currentView = CurrentList.Views[ViewID];
+                        }
+                        catch
+                        {}
                     }
-                    else
+                    if (currentView == null)
                     {
                         currentView = SPListHelperMethods.GetSPViewForList(CurrentList, Context);
                     }
@@ -250,8 +256,17 @@ namespace Telerik.Sharepoint
             {
                 if (currentList == null)
                 {
+                    // The list collection's indexer throws for a list that was deleted or is not
+                    // accessible; the URL fallback below is then tried.
                     if (ListID != Guid.Empty)
-                        currentList = Web.Lists[ListID];
+                    {
+                        try
+                        {
+                            currentList = Web.Lists[ListID];
+                        }
+                        catch
+                        {}
+                    }
 
                     if (currentList == null)
                     {

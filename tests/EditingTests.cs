@@ -55,11 +55,12 @@ namespace Telerik.Sharepoint.Tests
         public void InsertAddsAnItemWithTheNextID()
         {
             PageHost host = PageHost.Start();
-            Browser browser = Open(host).PostBack("$InitInsertButton");
+            // A row in edit mode as well: the insert takes the insert form's own values.
+            Browser browser = Open(host).PostBack("$InitInsertButton").ClickImage("Item1$EditCommandColumnButton");
             browser.Submit(f =>
             {
                 f[Regex.Match(browser.Html, "name=\"([^\"]*InsertForm\\$ctl\\d+)\"").Groups[1].Value] = "Ship it";
-                f[browser.Name("$EditEstimate")] = "2";
+                f[browser.Name("InsertForm$EditEstimate")] = "2";
                 f[browser.Name("$PerformInsertButton")] = "Insert";
             });
             Assert.Equal(new[] { "", "", "Ship it", "Open", "", "2", "", "", "", "", "" }, browser.Rows()[8]);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Linq;
 using Microsoft.SharePoint;
 using Xunit;
@@ -16,7 +17,7 @@ namespace Telerik.Sharepoint.Tests
             "<Field Type='Choice' Name='Status' DisplayName='Status'><CHOICES><CHOICE>Open</CHOICE><CHOICE>Closed</CHOICE></CHOICES></Field>" +
             "<Field Type='DateTime' Name='Due' DisplayName='Due Date' /><Field Type='Number' Name='Estimate' Filterable='FALSE' Sortable='FALSE' />" +
             "<Field Type='Boolean' Name='Done' /><Field Type='User' Name='AssignedTo' /><Field Type='Calculated' Name='Cost' ResultType='Currency' />" +
-            "<Field Type='Calculated' Name='Label' ResultType='Text' /><Field Type='Attachments' Name='Attachments' /><Field Type='Note' Name='Notes' />" +
+            "<Field Type='Calculated' Name='Label' ResultType='Text' /><Field Type='Calculated' Name='Late' ResultType='Boolean' /><Field Type='Attachments' Name='Attachments' /><Field Type='Note' Name='Notes' />" +
             "<Field Type='Text' Name='Secret' Hidden='TRUE' />";
 
         public static SPList Make(string views = "", string rows = "") =>
@@ -79,13 +80,24 @@ namespace Telerik.Sharepoint.Tests
         [Fact]
         public void ACalculatedValueGivesItsResultInTheResultType()
         {
-            SPListItem item = TestList.Make(rows: "<Row ID='1' Cost='float;#300' Label='string;#abc' Estimate='2' /><Row ID='2' Cost='12.5' />").Items.GetItemById(1);
+            SPListItem item = TestList.Make(rows: "<Row ID='1' Cost='float;#300' Label='string;#abc' Estimate='2' Late='boolean;#1' /><Row ID='2' Cost='12.5' />").Items.GetItemById(1);
             SPField cost = item.Fields.GetFieldByInternalName("Cost");
             Assert.Equal(SPFieldType.Currency, new SPFieldCalculatedValue(cost).GetFieldResultType());
             Assert.Equal(300.0, new SPFieldCalculatedValue(cost, item).GetValue());
             Assert.Equal("abc", new SPFieldCalculatedValue(item.Fields.GetFieldByInternalName("Label"), item).GetValue());
             SPListItem second = item.Fields.GetFieldByInternalName("ID").ParentList.Items.GetItemById(2);
-            Assert.Equal(12.5, new SPFieldCalculatedValue(cost, second).GetValue());
+            Assert.Equal(true, new SPFieldCalculatedValue(item.Fields.GetFieldByInternalName("Late"), item).GetValue());
+            // Stored values read the same on a site whose decimal separator is a comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(12.5, new SPFieldCalculatedValue(cost, second).GetValue());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Null(new SPFieldCalculatedValue(item.Fields.GetFieldByInternalName("Label"), second).GetValue());
         }
     }

@@ -23,7 +23,8 @@ namespace Telerik.Sharepoint.Tests
         public const string TasksID = "6f1a0c2e-3b7d-4c1e-9a55-1d2c3b4a5e60";
         public const string ContactsID = "a4c3e2f1-5d6b-4a79-8e10-2f3a4b5c6d70";
 
-        public static PageHost Start()
+        /// <summary>Starts a host over a copy of the example, whose site file changeSite may rewrite.</summary>
+        public static PageHost Start(Func<string, string> changeSite = null)
         {
             string example = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(example, "example")))
@@ -40,6 +41,10 @@ namespace Telerik.Sharepoint.Tests
                     Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(site, relative)));
                     File.Copy(file, Path.Combine(site, relative));
                 }
+            }
+            if (changeSite != null)
+            {
+                File.WriteAllText(Path.Combine(site, "site.xml"), changeSite(File.ReadAllText(Path.Combine(site, "site.xml"))));
             }
             Directory.CreateDirectory(Path.Combine(site, "bin"));
             // The test platform's netstandard libraries stay out: App_Code's compilation would not take them.

@@ -40,6 +40,21 @@ namespace Telerik.Sharepoint.Tests
         }
 
         [Fact]
+        public void AppliesAListWhoseViewsAreAllHiddenWithItsDefaultView()
+        {
+            PageHost host = PageHost.Start(s => s.Replace("DisplayName=\"All Contacts\"", "Hidden=\"TRUE\" DisplayName=\"All Contacts\"").Replace("DisplayName=\"Phone List\"", "Hidden=\"TRUE\" DisplayName=\"Phone List\""));
+            Browser browser = new Browser(host, "Default.aspx", "ListID=" + PageHost.TasksID + "&ToolPaneView=2");
+            browser.Submit(f =>
+            {
+                f[browser.Name("_rcbListName1")] = PageHost.ContactsID;
+                f["__EVENTTARGET"] = browser.Name("_rcbListName1");
+            });
+            Assert.Empty(Options(browser, "_rcbListView1"));
+            browser.Click("ApplyButton");
+            Assert.Equal(new[] { "Baker", "Carter" }, browser.Rows().Select(r => r[0]));
+        }
+
+        [Fact]
         public void OnAListsOwnPageAppliesAViewAloneAndTheGridSettings()
         {
             // Tasks is not the site's first list.

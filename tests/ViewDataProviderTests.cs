@@ -1,4 +1,5 @@
 using System.Linq;
+using Microsoft.SharePoint;
 using Telerik.Web.UI;
 using Xunit;
 
@@ -13,17 +14,27 @@ namespace Telerik.Sharepoint.Tests
         [Fact]
         public void OrderByGivesOneSortExpressionPerFieldInOrder()
         {
-            SPViewDataProvider provider = Provider("<OrderBy><FieldRef Name='Due' Ascending='FALSE' /><FieldRef Name='Title' /></OrderBy>");
-            Assert.Equal(new[] { "Due Descending", "Title Ascending" }, provider.SortExpressions.Select(s => s.FieldName + " " + s.SortOrder));
+            SPViewDataProvider provider = Provider("<OrderBy><FieldRef Name='Due' Ascending='FALSE' /><FieldRef Name='Title' /><FieldRef Name='Status' Ascending='TRUE' /></OrderBy>");
+            Assert.Equal(new[] { "Due Descending", "Title Ascending", "Status Ascending" }, provider.SortExpressions.Select(s => s.FieldName + " " + s.SortOrder));
         }
 
         [Fact]
         public void GroupByKeepsOnlyFieldsTheListHoldsAndTheViewShows()
         {
             SPViewDataProvider provider = Provider("<GroupBy><FieldRef Name='Gone' /><FieldRef Name='Due' Ascending='FALSE' /><FieldRef Name='Notes' />" +
-                "<FieldRef Name='Secret' /><FieldRef Name='Status' /></GroupBy>");
-            Assert.Equal(new[] { "Due Due_Date Descending", "Status Status Ascending" }, provider.GroupByExpressions.Select(g =>
+                "<FieldRef Name='Secret' /><FieldRef Name='Status' /><FieldRef Name='Title' Ascending='TRUE' /></GroupBy>");
+            Assert.Equal(new[] { "Due Due_Date Descending", "Status Status Ascending", "Title Title Ascending" }, provider.GroupByExpressions.Select(g =>
                 g.GroupByFields.Single().FieldName + " " + g.SelectFields.Single().HeaderText + " " + g.GroupByFields.Single().SortOrder));
+        }
+
+        [Fact]
+        public void TheGridGroupsAndSortsOnceByTheViewSetBeforeItsList()
+        {
+            SPView view = TestList.Make("<View Name='{0b1c2d3e-0000-4000-8000-000000000001}' DisplayName='V'><Query><GroupBy><FieldRef Name='Status' /></GroupBy>" +
+                "<OrderBy><FieldRef Name='Title' /></OrderBy></Query><ViewFields><FieldRef Name='Title' /><FieldRef Name='Status' /></ViewFields></View>").Views[0];
+            SPRadGrid grid = new SPRadGrid { CurrentView = view, List = view.ParentList };
+            Assert.Single(grid.MasterTableView.GroupByExpressions);
+            Assert.Single(grid.MasterTableView.SortExpressions);
         }
 
         [Theory]

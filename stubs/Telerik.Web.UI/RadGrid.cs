@@ -336,11 +336,9 @@ namespace Telerik.Web.UI
             {
                 case "Edit":
                     EditIndex = (int)e.Item.Row[RowIndexColumn];
-                    InsertMode = false;
                     break;
                 case "InitInsert":
                     InsertMode = true;
-                    EditIndex = -1;
                     break;
                 case "Page":
                     CurrentPageIndex = int.Parse((string)e.CommandArgument, CultureInfo.InvariantCulture) - 1;
