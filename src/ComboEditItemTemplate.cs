@@ -14,7 +14,6 @@ namespace Telerik.Sharepoint
     /// </summary>
     class ComboEditItemTemplate : IBindableTemplate
     {
-        RadComboBox _combo;
         FieldData _spField;
         public ComboEditItemTemplate(FieldData spField)
         {
@@ -22,9 +21,9 @@ namespace Telerik.Sharepoint
         }
         public void InstantiateIn(Control container)
         {
-            _combo = new RadComboBox();
-            _combo.ID="rcbControl";
-            _combo.DataBinding+=_combo_DataBinding;
+            RadComboBox combo = new RadComboBox();
+            combo.ID="rcbControl";
+            combo.DataBinding+=_combo_DataBinding;
             // Non-choice fields get an empty drop-down, so any value set at binding has no item to
             // select.
             if (_spField.FieldType == FieldType.Choice)
@@ -32,10 +31,10 @@ namespace Telerik.Sharepoint
                 var fieldAsChoice = (FieldDataChoice)_spField;
                 foreach (var _choice in fieldAsChoice.Choices)
                 {
-                    _combo.Items.Add(new RadComboBoxItem(_choice, _choice));
+                    combo.Items.Add(new RadComboBoxItem(_choice, _choice));
                 }
             }
-            container.Controls.Add(_combo);
+            container.Controls.Add(combo);
         }
         protected void _combo_DataBinding(object sender, EventArgs e)
         {

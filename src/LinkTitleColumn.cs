@@ -99,11 +99,6 @@ namespace Telerik.Sharepoint
         private FieldData _spField;
 
         /// <summary>
-        /// The text box for the Link title
-        /// </summary>
-        private TextBox _txtTitleLink;
-
-        /// <summary>
         /// Initializes a new instance of the <see cref="LinkTitleColumnEditItemTemplate"/> class.
         /// </summary>
         /// <param name="field">The SPField</param>
@@ -118,9 +113,9 @@ namespace Telerik.Sharepoint
         /// <param name="container">The container.</param>
         public void InstantiateIn(Control container)
         {
-            _txtTitleLink = new TextBox();
-            _txtTitleLink.DataBinding += new EventHandler(txtTitleLink_DataBinding);
-            container.Controls.Add(_txtTitleLink);
+            TextBox txtTitleLink = new TextBox();
+            txtTitleLink.DataBinding += new EventHandler(txtTitleLink_DataBinding);
+            container.Controls.Add(txtTitleLink);
         }
 
         /// <summary>

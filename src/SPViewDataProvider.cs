@@ -221,8 +221,8 @@ namespace Telerik.Sharepoint
                     SPListHelperMethods.ShouldDisplayField(spField))
                 {
 
-                    // Ascending="FALSE" means descending; without it, or with TRUE, the order is ascending.
-                    GridSortOrder sortOrder = string.Equals(groupByNode.Attributes["Ascending"]?.Value, "FALSE", StringComparison.OrdinalIgnoreCase) ? GridSortOrder.Descending : GridSortOrder.Ascending;
+                    // Same rule as sorting: only Ascending="FALSE" means descending.
+                    GridSortOrder sortOrder = BuildSortExpression(groupByNode.Attributes["Ascending"], fieldName).SortOrder;
 
                     GridGroupByExpression groupByExpression = new GridGroupByExpression();
                     GridGroupByField selectField = new GridGroupByField();
@@ -256,7 +256,7 @@ namespace Telerik.Sharepoint
 
         private GridSortExpression BuildSortExpression(XmlAttribute sortOrder, string fieldName)
         {
-            // Same rule as grouping: only Ascending="FALSE" means descending.
+            // Ascending="FALSE" means descending; without it, or with TRUE, the order is ascending.
             GridSortOrder actualSortOrder = string.Equals(sortOrder?.Value, "FALSE", StringComparison.OrdinalIgnoreCase) ? GridSortOrder.Descending : GridSortOrder.Ascending;
 
             return new GridSortExpression() { FieldName = fieldName, SortOrder = actualSortOrder };
