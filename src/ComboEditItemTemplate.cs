@@ -23,20 +23,20 @@ namespace Telerik.Sharepoint
         {
             RadComboBox combo = new RadComboBox();
             combo.ID="rcbControl";
-            combo.DataBinding+=_combo_DataBinding;
+            combo.DataBinding+=combo_DataBinding;
             // Non-choice fields get an empty drop-down, so any value set at binding has no item to
             // select.
             if (_spField.FieldType == FieldType.Choice)
             {
                 var fieldAsChoice = (FieldDataChoice)_spField;
-                foreach (var _choice in fieldAsChoice.Choices)
+                foreach (var choice in fieldAsChoice.Choices)
                 {
-                    combo.Items.Add(new RadComboBoxItem(_choice, _choice));
+                    combo.Items.Add(new RadComboBoxItem(choice, choice));
                 }
             }
             container.Controls.Add(combo);
         }
-        protected void _combo_DataBinding(object sender, EventArgs e)
+        protected void combo_DataBinding(object sender, EventArgs e)
         {
             var combo = (sender as RadComboBox);
             var item = (GridEditFormItem)combo.NamingContainer;

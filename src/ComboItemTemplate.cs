@@ -9,7 +9,7 @@ namespace Telerik.Sharepoint
     /// </summary>
     class ComboItemTemplate : ITemplate
     {
-        Label _literal;
+        Label _label;
         string _dataField;
         public ComboItemTemplate(string dataField)
         {
@@ -17,13 +17,13 @@ namespace Telerik.Sharepoint
         }
         public void InstantiateIn(Control container)
         {
-            _literal = new Label();
-            _literal.ID = "lControl";
-            _literal.DataBinding += _literal_DataBinding;
-            container.Controls.Add(_literal);
+            _label = new Label();
+            _label.ID = "lControl";
+            _label.DataBinding += _label_DataBinding;
+            container.Controls.Add(_label);
         }
 
-        protected void _literal_DataBinding(object sender, EventArgs e)
+        protected void _label_DataBinding(object sender, EventArgs e)
         {
             var label = (Label)sender;
             var item = (GridDataItem)label.NamingContainer;

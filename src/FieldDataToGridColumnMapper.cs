@@ -81,7 +81,7 @@ namespace Telerik.Sharepoint
         /// Copies the field settings onto the column; the column must come from
         /// CreateTableViewColumn so one of the branches applies.
         /// </summary>
-        public void IntializeGridColumn(GridEditableColumn column, FieldData field)
+        public void InitializeGridColumn(GridEditableColumn column, FieldData field)
         {
             // The numeric, date and HTML editor columns pass this test as bound columns if they
             // derive from GridBoundColumn in the library; otherwise only the common settings below

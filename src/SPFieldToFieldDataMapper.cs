@@ -60,24 +60,24 @@ namespace Telerik.Sharepoint
         /// </summary>
         private FieldData MakeFieldDataFromSPField(SPField field)
         {
-            FieldData fieldType;
+            FieldData fieldData;
             if (field is SPFieldChoice)
             {
-                fieldType = new FieldDataChoice();
+                fieldData = new FieldDataChoice();
             }
             else if (field is SPFieldUser)
             {
-                fieldType = new FieldDataUser(field);
+                fieldData = new FieldDataUser(field);
             }
             else if (field is SPFieldCalculated)
             {
-                fieldType = new FieldDataCalculated();
+                fieldData = new FieldDataCalculated();
             }
             else
             {
-                fieldType = new FieldData();
+                fieldData = new FieldData();
             }
-            return fieldType;
+            return fieldData;
         }
         /// <summary>
         /// True when a computed field refers to the title link or edit menu references.

@@ -195,7 +195,7 @@ namespace Telerik.Sharepoint
                 }
                 else
                 {
-                    display = SPListHelperMethods.ShouldDisplayReferedField(field);
+                    display = SPListHelperMethods.ShouldDisplayReferredField(field);
                 }
             }
 
@@ -209,7 +209,7 @@ namespace Telerik.Sharepoint
         /// <returns>
         /// 	<c>true</c> if the specified SPField should be displayed; otherwise, <c>false</c>.
         /// </returns>
-        private static bool ShouldDisplayReferedField(SPField field)
+        private static bool ShouldDisplayReferredField(SPField field)
         {
             // The lookup throws when the reference is missing or the list is not available, and in
             // that case the field is hidden.

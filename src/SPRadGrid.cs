@@ -339,10 +339,10 @@ namespace Telerik.Sharepoint
         /// The form opens as a dialog and returns to the current page. When the query is empty
         /// there is no leading '&amp;' and no IsDlg flag.
         /// </summary>
-        private string GetDialogueUrlSuffix(string url)
+        private string GetDialogueUrlSuffix(string query)
         {
             string source = "Source=" + HttpUtility.UrlEncode(Context.Request.Url.AbsoluteUri);
-            if (url != "")
+            if (query != "")
             {
                 return "&IsDlg=1&" + source;
             }
@@ -481,7 +481,7 @@ namespace Telerik.Sharepoint
                     if (field.Display)
                     {
                         GridEditableColumn column = mapper.CreateTableViewColumn(field);
-                        mapper.IntializeGridColumn(column, field);
+                        mapper.InitializeGridColumn(column, field);
                         Columns.Add(column);
                     }
                 }

@@ -15,7 +15,7 @@ namespace Telerik.Sharepoint
         private const string ViewSelectorID = "RightRptControls";
 
          /// <summary>
-        /// Creates the child controls to display on the SPVGridToolBar control.
+        /// Creates the child controls to display on the SPRadGridListViewToolBar control.
         /// </summary>
         protected override void CreateChildControls()
         {

@@ -144,7 +144,7 @@ namespace Telerik.Sharepoint
         /// all entries of the toolpart are created by this common method as they share 
         /// layout characteristics
         /// </summary>
-        private TableRow CreatePropertySettingsEntry(WebControl control, string lableText)
+        private TableRow CreatePropertySettingsEntry(WebControl control, string labelText)
         {
             TableRow trow = new TableRow();
 
@@ -160,7 +160,7 @@ namespace Telerik.Sharepoint
             sectionPanel.Controls.Add(new Literal() { Text = tpParagraphHtml });
 
             //creates and adds the side label of the entry
-            Label lbl = new Label() { Text = lableText };
+            Label lbl = new Label() { Text = labelText };
             lbl.Style.Value = tpLabelStyle;
             sectionPanel.Controls.Add(lbl);
 

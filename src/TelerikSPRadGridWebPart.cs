@@ -30,7 +30,7 @@ namespace Telerik.Sharepoint
         private RadAjaxLoadingPanel _loadingPanel = null;
         private RadAjaxManager _ajaxManager = null;
         private Guid viewID;
-        private bool _internaEditing = false;
+        private bool _useInternalEditing = false;
         private bool _enableAjax = true;
         private bool _showToolbar = true;
         private bool _enableSorting = true;
@@ -432,8 +432,8 @@ namespace Telerik.Sharepoint
         [Description("Use RadGrid's insert/edit forms.")]
         public bool UseInternalEditing
         {
-            get { return _internaEditing; }
-            set { _internaEditing = value; }
+            get { return _useInternalEditing; }
+            set { _useInternalEditing = value; }
         }
 
         [XmlElement("Skin")]
