@@ -57,7 +57,7 @@ namespace Telerik.Sharepoint
         public IOrderedDictionary ExtractValues(Control container)
         {
             OrderedDictionary values = new OrderedDictionary();
-            values[_spField.InternalName] = (object)container.Controls.OfType<RadComboBox>().First().SelectedValue;
+            values[_spField.InternalName] = container.Controls.OfType<RadComboBox>().First().SelectedValue;
             return values;
         }
     }

@@ -36,10 +36,10 @@ namespace Telerik.Sharepoint
             object value = null;
             if (item != null)
             {
-                var field = ((SPListItem)item.ResultItem).Fields.GetFieldByInternalName(this.InternalName);
+                var field = item.ResultItem.Fields.GetFieldByInternalName(this.InternalName);
                 if (field != null)
                 {
-                    value = ((SPListItem)item.ResultItem)[field.Title];
+                    value = item.ResultItem[field.Title];
                 }
             }
             return value;
@@ -94,10 +94,10 @@ namespace Telerik.Sharepoint
             object result = null;
             if (item != null)
             {
-                var field = ((SPListItem)item.ResultItem).Fields.GetFieldByInternalName(this.InternalName) as SPFieldUser;
+                var field = item.ResultItem.Fields.GetFieldByInternalName(this.InternalName) as SPFieldUser;
                 if (field != null)
                 {
-                    result = ((SPListItem)item.ResultItem)[field.Title];
+                    result = item.ResultItem[field.Title];
                     if (result != null)
                     {
                         #region
@@ -123,10 +123,10 @@ namespace Telerik.Sharepoint
             object result = null;
             if (item != null)
             {
-                var field = ((SPListItem)item.ResultItem).Fields.GetFieldByInternalName(this.InternalName) as SPFieldCalculated;
+                var field = item.ResultItem.Fields.GetFieldByInternalName(this.InternalName) as SPFieldCalculated;
                 if (field != null)
                 {
-                    SPFieldCalculatedValue spFieldValue = new SPFieldCalculatedValue(field, (SPListItem)(item.ResultItem));
+                    SPFieldCalculatedValue spFieldValue = new SPFieldCalculatedValue(field, item.ResultItem);
                     result = spFieldValue.GetValue();
                 }
             }

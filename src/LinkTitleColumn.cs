@@ -69,7 +69,7 @@ namespace Telerik.Sharepoint
                     string title = value.ToString();
                     hlControl.Text = HttpUtility.HtmlEncode(title);
                     hlControl.Target = "_self";
-                    string id = (item.DataItem as SPDataSourceViewResultItem).ResultItem.ID.ToString();
+                    string id = viewResultItem.ResultItem.ID.ToString();
                     string url = (item.OwnerTableView.OwnerGrid as SPRadGrid).GetFormUrlPrefix(UrlType.ComputedField);
                     // NavigateUrl is set to "#" so the onclick handler opens the form and the page
                     // does not navigate away.
@@ -130,7 +130,7 @@ namespace Telerik.Sharepoint
             SPDataSourceViewResultItem viewResultItem = item.DataItem as SPDataSourceViewResultItem;
             if (viewResultItem != null)
             {
-                object value = _spField.GetFieldValue((item.DataItem as SPDataSourceViewResultItem));
+                object value = _spField.GetFieldValue(viewResultItem);
                 if (value != null)
                 {
                     ((TextBox)sender).Text = value.ToString();

@@ -634,7 +634,7 @@ namespace Telerik.Sharepoint
                         result = List.Forms[PAGETYPE.PAGE_NEWFORM].ServerRelativeUrl;
                         break;
                     case UrlType.EditForm:
-                        result = List.Forms[PAGETYPE.PAGE_EDITFORM].ServerRelativeUrl;;
+                        result = List.Forms[PAGETYPE.PAGE_EDITFORM].ServerRelativeUrl;
                         break;
                     case UrlType.ComputedField:
                         // "?id=" is placed at the end so callers can append the item ID directly.
