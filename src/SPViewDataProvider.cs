@@ -216,7 +216,7 @@ namespace Telerik.Sharepoint
                 SPField spField = _view.ParentList.Fields.ContainsField(fieldName) ? _view.ParentList.Fields.GetFieldByInternalName(fieldName) : null;
                 // A group is kept only if the field still exists in the list, is shown in the
                 // view, and is displayable; other group fields are dropped silently.
-                if (_view.ParentList.Fields.ContainsField(fieldName) &&
+                if (spField != null &&
                     _view.ViewFields.Exists(fieldName) &&
                     SPListHelperMethods.ShouldDisplayField(spField))
                 {
